@@ -476,10 +476,9 @@ namespace ELREVO
 						this.Enabled = true;
 
 						txtFrameCount.Text = "1";
-						int frameNumber = 2;
+						int frameNumber = 1;
 
 						WriteMsg("Adding frames...");
-						frame = MNGs.GetNextFrame();
 
 						while (frame != null && !StopConverting)
 						{
