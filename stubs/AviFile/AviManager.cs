@@ -18,7 +18,7 @@ namespace AviFile
 		private VideoStream video;
 		private byte[] audioFormat;
 		private int audioBytes;
-		private int audioStart;
+		private int audioStartFrame;
 
 		/// <summary>Creates a new AVI file (opening an existing one is not supported).</summary>
 		public AviManager(string fileName, bool open)
@@ -55,7 +55,7 @@ namespace AviFile
 
 				byte[] samples = wave.ReadBytes(wave.ReadInt32());
 				audioBytes = samples.Length;
-				audioStart = (int)(startAtFrameIndex / video.frameRate * BitConverter.ToInt32(audioFormat, 8) / BitConverter.ToInt16(audioFormat, 12));
+				audioStartFrame = startAtFrameIndex;
 				WriteChunk("01wb", samples);
 			}
 		}
@@ -102,7 +102,8 @@ namespace AviFile
 			if (audioFormat != null)
 			{
 				short blockAlign = BitConverter.ToInt16(audioFormat, 12);
-				WriteStreamList(header, "auds", "\0\0\0\0", blockAlign, BitConverter.ToInt32(audioFormat, 8), audioStart, audioBytes / blockAlign, audioBytes, blockAlign,
+				int bytesPerSecond = BitConverter.ToInt32(audioFormat, 8);
+				WriteStreamList(header, "auds", "\0\0\0\0", blockAlign, bytesPerSecond, (int)(audioStartFrame / video.frameRate * bytesPerSecond / blockAlign), audioBytes / blockAlign, audioBytes, blockAlign,
 					audioFormat, 0, 0);
 			}
 
