@@ -99,6 +99,12 @@ namespace MNG2AVI.Tests
 				Assert.Equal("ERROR! You must specify a valid MNG input file.", Run(form, "cmdStart", mng + ".missing", "", avi));
 				Assert.Equal("ERROR! You must specify a valid AVI file for output.", Run(form, "cmdStart", mng, "", ""));
 				Assert.Equal("ERROR! The specified WAV file does not exist.", Run(form, "cmdStart", mng, mng + ".wav", avi));
+				Assert.Equal("ERROR! The specified MNG file has no frames.", Run(form, "cmdStart", TestFiles.Mng(), "", avi));
+				((CheckBox)form.Controls["chkSetSize"]).Checked = true;
+				Assert.Equal("ERROR! You must specify a valid width and height.", Run(form, "cmdStart", mng, "", avi));
+				form.Controls["txtWidth"].Text = "0";
+				form.Controls["txtHeight"].Text = "24";
+				Assert.Equal("ERROR! You must specify a valid width and height.", Run(form, "cmdStart", mng, "", avi));
 				Assert.Equal("ERROR! You must specify a valid MNG input file.", Run(form, "cmdPreview", "", "", ""));
 				Assert.False(File.Exists(avi));
 				Assert.True(form.Controls["cmdStart"].Enabled);

@@ -443,6 +443,10 @@ namespace ELREVO
 					{
 						WriteMsg("ERROR! The specified WAV file does not exist.");
 					}
+					else if (chkSetSize.Checked && (!int.TryParse(txtWidth.Text, out outputWidth) || !int.TryParse(txtHeight.Text, out outputHeight) || outputWidth < 1 || outputHeight < 1))
+					{
+						WriteMsg("ERROR! You must specify a valid width and height.");
+					}
 					else
 					{
 						if (File.Exists(txtAVIFile.Text))
@@ -454,6 +458,14 @@ namespace ELREVO
 
 						Image frame = MNGs.GetNextFrame();
 						previewPanel.Image = frame;
+
+						if (frame == null)
+						{
+							WriteMsg("ERROR! The specified MNG file has no frames.");
+							inFile.Close();
+							EnableDisable();
+							return;
+						}
 
 						WriteMsg("Creating new AVI file...");
 						AviManager aviManager = new AviManager(txtAVIFile.Text, false);
