@@ -391,12 +391,11 @@ namespace ELREVO
 			saveFileDlg.ValidateNames = true;
 			saveFileDlg.Title = "Choose AVI output file...";
 
-			numberFormat = new NumberFormatInfo();
 			numberFormat = (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone();
 			numberFormat.NumberDecimalDigits = 2;
 
 			Version version = Assembly.GetExecutingAssembly().GetName().Version;
-			this.Text = this.Text + " v" + string.Format(version.Major.ToString() + "." + version.Minor.ToString());
+			this.Text = this.Text + " v" + version.Major.ToString() + "." + version.Minor.ToString();
 		}
 
 		private void WriteMsg(string textMsg)
