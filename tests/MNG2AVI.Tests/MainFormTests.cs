@@ -9,7 +9,7 @@ namespace MNG2AVI.Tests
 	using ELREVO;
 	using Xunit;
 
-	// The jobs through the main window as the program builds it, shown on the X display.
+	// The main window as the program builds it, shown on the X display, and its About box.
 	public class MainFormTests
 	{
 		private static string Run(mainForm form, string button, string mng, string wav, string avi)
